@@ -1,0 +1,102 @@
+/*
+ * Connects to a peer as the TCP client and runs the receive loop on a thread-pool task.
+ * StartClient returns as soon as the task is queued. The task connects, tells NetworkManager, and
+ * passes each received chunk on as UTF-8 text. WriteAsync uses the same static stream, which the
+ * task stores only after connecting.
+ */
+using System;
+using System.Text;
+using System.Net.Sockets;
+using UnityEngine;
+
+public class TcpClientNetwork
+{
+    private static TcpClient client = null;
+    private static NetworkStream stream = null;
+
+    public static TcpClient GetTcpClient()
+    {
+        return client;
+    }
+
+    public static void StartClient(string ipAddress,int port)
+    {
+        //接続中なら新規に接続を行わない
+        if(NetworkManager.instance.isConnecting){
+            Debug.LogWarning("既に接続中です");
+            return;
+        }
+
+        try
+        {
+            // The TcpClient constructor connects synchronously, so it runs inside the task and
+            // does not block the calling thread.
+            System.Threading.Tasks.Task.Run(async() =>
+            {
+                //TcpClientオブジェクトを生成し、コンストラクタにサーバーのIPアドレスとポート番号を渡して、接続を開始
+                client = new TcpClient(ipAddress, port);
+                NetworkManager.instance.ConnectionComplete();
+                
+                //サーバーにデータを送信する為のストリームを取得
+                stream = client.GetStream();
+
+                NetworkManager.instance.isConnecting = true;
+
+                //バイト型配列を用意
+                byte[] bytes = new byte[1024];
+                while(NetworkManager.instance.isConnecting){
+
+                    //ストリームからデータを受信して、受信したbyte数を取得する
+                    int length = await stream.ReadAsync(bytes, 0, bytes.Length);
+
+                    //相手が切断したら終了
+                    if(length == 0){
+                        NetworkManager.instance.isConnecting = false;
+                        break;
+                    }
+
+                    //接続解除リクエストを検知したら
+                    string message = Encoding.UTF8.GetString(bytes,0,length);
+
+                    // The message is passed on before the check, so NetworkManager also receives
+                    // "Disconnect" itself.
+                    NetworkManager.instance.Receive(message);
+
+                    if(message == "Disconnect"){
+                        NetworkManager.instance.isConnecting = false;
+                    }
+                    
+                }
+
+                //ストリームを閉じ、サーバーとの接続を明示的に閉じる
+                client.Close();
+
+            });
+        }
+        catch (SocketException e)
+        {
+            Debug.Log("SocketException: " + e.Message);
+        }
+        catch (Exception e)
+        {
+            Debug.Log("Exception: " + e.Message);
+        }
+        NetworkManager.instance.isConnecting = false;
+    }
+
+
+    // WriteAsync メソッド
+    public static async void WriteAsync(string message)
+    {
+        // Sends nothing while isConnecting is false. Messages are sent with no length prefix or
+        // separator.
+        if(!NetworkManager.instance.isConnecting)return;
+        
+        //文字列メッセージをバイト情報に変換してサーバーに送る
+        byte[] bytes = Encoding.UTF8.GetBytes(message);
+
+        //送信
+        await stream.WriteAsync(bytes, 0, bytes.Length);
+       
+    }
+}

@@ -1,0 +1,113 @@
+/*
+ * Hosts a match by listening on the given address and port for one TCP peer. It then runs the same
+ * receive loop as the client side, on a thread-pool task. StartServer returns once the task is
+ * queued. The static listener, client and stream are replaced on every start and shared with
+ * WriteAsync.
+ */
+using System;
+using System.Text;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+
+public class TcpServerNetwork
+{
+    private static TcpListener listener = null;
+    private static TcpClient client = null;
+    private static NetworkStream stream = null;
+
+    public static TcpClient GetTcpClient()
+    {
+        return client;
+    }
+
+    public static void StartServer(IPAddress ipAddress,int port)
+    {
+        //接続中なら新規に接続を行わない
+        if(NetworkManager.instance.isConnecting){
+            Debug.LogWarning("既に接続中です");
+            return;
+        }
+
+        try
+        {
+            System.Threading.Tasks.Task.Run(async() =>
+            {
+
+                    //IPアドレスとポート番号を指定して、TcpListenerオブジェクトを生成
+                    listener = new TcpListener(ipAddress, port);
+                    
+                    //先ほど生成したTcpListenerオブジェクトにてサーバーTCPの接続要求の待受を開始する
+                    listener.Start();
+                
+                    //（TCPクライアントからの接続要求があるまで処理をブロックしているので注意！）
+                    //クライアントからの接続通知を受けたらクライアント処理用のTcpClientを生成してクライアントへの接続を完了させる
+                client = await listener.AcceptTcpClientAsync();
+                    NetworkManager.instance.ConnectionComplete();
+
+                    //クライアントにデータを送信する為のストリーム取得
+                    stream = client.GetStream();
+
+                    NetworkManager.instance.isConnecting = true;
+
+                    // Reads are at most 1024 bytes, and each read is decoded and handled as a
+                    // single message.
+                    byte[] bytes = new byte[1024];
+                    while (NetworkManager.instance.isConnecting)
+                    {
+                        
+                    //ストリームからデータを受信して、受信したbyte数を取得する
+                    int length = await stream.ReadAsync(bytes, 0, bytes.Length);
+
+                        //相手が切断したら終了
+                        if(length == 0){
+                            NetworkManager.instance.isConnecting = false;
+                            break;
+                        }
+
+                        //接続解除リクエストを検知したら
+                        string message = Encoding.UTF8.GetString(bytes,0,length);
+                        // Every message, including "Disconnect", is passed to NetworkManager
+                        // before the loop checks for it.
+                        NetworkManager.instance.Receive(message);
+
+                        if(message == "Disconnect"){
+                            NetworkManager.instance.isConnecting = false;
+                        }
+                        
+                    }
+
+                    //ストリームを閉じ、サーバーとの接続を明示的に閉じる
+                    client.Close();
+                    // The listener keeps listening until the loop ends and is stopped only after
+                    // the client is closed.
+                    listener.Stop();
+
+            });
+        }
+        catch (SocketException e)
+        {
+            Debug.Log("SocketException: " + e.Message);
+        }
+        catch (Exception e)
+        {
+            Debug.Log("Exception: " + e.Message);
+        }
+        NetworkManager.instance.isConnecting = false;
+    }
+
+
+    // WriteAsync メソッド
+    public static async void WriteAsync(string message)
+    {
+        // Writes only while isConnecting is true. The UTF-8 bytes go out with no framing.
+        if(!NetworkManager.instance.isConnecting)return;
+        
+        //文字列メッセージをバイト情報に変換してサーバーに送る
+        byte[] bytes = Encoding.UTF8.GetBytes(message);
+
+        //送信
+        await stream.WriteAsync(bytes, 0, bytes.Length);
+       
+    }
+}

@@ -158,7 +158,7 @@ public class AIManager : MonoBehaviour
     }
 
 
-    public IEnumerator CheckAbility_AI(Ability ability, CardController thisCard)
+    public IEnumerator CheckAbility_AI(Ability ability, CardController thisCard = null)
     {
         if (!battleManager.IsGameEnd())
             if (ability.fieldSelect.isAll || ability.fieldSelect.isThis || ability.fieldSelect.number != "")

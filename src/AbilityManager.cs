@@ -48,7 +48,7 @@ public class AbilityManager : MonoBehaviour
     }
 
     public bool selectEndFlag { get; set; }
-    public IEnumerator CheckAbility_1P(Ability ability, CardController thisCard)
+    public IEnumerator CheckAbility_1P(Ability ability, CardController thisCard = null)
     {
         // フィールドセレクト
         if (!battleManager.IsGameEnd() && (ability.fieldSelect.isAll || ability.fieldSelect.isThis || ability.fieldSelect.number != ""))
@@ -701,7 +701,7 @@ public class AbilityManager : MonoBehaviour
         yield break;
     }
 
-    public IEnumerator CheckAbility_2P(Ability ability, CardController thisCard)
+    public IEnumerator CheckAbility_2P(Ability ability, CardController thisCard = null)
     {
         // フィールドセレクト
         if (!battleManager.IsGameEnd() && (ability.fieldSelect.isAll || ability.fieldSelect.isThis || ability.fieldSelect.number != ""))

@@ -11,7 +11,7 @@ public class ChainAbility
         public string chainTargetTags;
         public ChainTimingType chainTimingType;
         
-        public enum ChainTargetType { This, ALL }
+        public enum ChainTargetType { THIS, ALL }
         public enum ChainTimingType { Samon, Magic, Attack, Destroy, Standby }
     }
 }

@@ -1,0 +1,6 @@
+//レアリティ
+public enum Rarity
+{
+    COMMON,
+    EPIC,
+}

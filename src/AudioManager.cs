@@ -44,6 +44,7 @@ public class AudioManager : MonoBehaviour
 
     private void Start()
     {
+        ConfigManager.ConfigSetup();
         UpdateConfig();
     }
 

@@ -299,6 +299,22 @@ namespace UnityEngine
         public static readonly List<Exception> Errors = new List<Exception>();
 
         public static IEnumerable<GameObject> Roots() => roots.ToList();
+
+        /// <summary>The host's path: "A/B/C" from a root, where a segment "#N" is the N-th child
+        /// (active objects are preferred where several share a name).</summary>
+        public static GameObject FindPath(string path)
+        {
+            string[] parts = path.Split('/');
+            GameObject at = roots.Where(r => r.name == parts[0]).OrderBy(r => r.active ? 0 : 1).FirstOrDefault();
+            for (int i = 1; i < parts.Length && at != null; i++)
+            {
+                List<Transform> children = at.transform.children;
+                at = parts[i].StartsWith("#") && int.TryParse(parts[i].Substring(1), out int n)
+                    ? (n >= 0 && n < children.Count ? children[n].gameObject : null)
+                    : children.Select(c => c.gameObject).Where(c => c.name == parts[i]).OrderBy(c => c.active ? 0 : 1).FirstOrDefault();
+            }
+            return at;
+        }
         internal static void AddRoot(GameObject go) { if (!go.isAsset && !roots.Contains(go)) roots.Add(go); }
         internal static void RemoveRoot(GameObject go) => roots.Remove(go);
 

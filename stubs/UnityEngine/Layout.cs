@@ -131,6 +131,10 @@ namespace UnityEngine
         static Type TypeNamed(string name)
         {
             if (types.TryGetValue(name, out Type type)) return type;
+            foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                try { Assembly.LoadFrom(dll); } catch (BadImageFormatException) { }
+            }
             type = AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
                 .FirstOrDefault(t => t.Name == name && (typeof(Object).IsAssignableFrom(t)))

@@ -131,14 +131,14 @@ public class DeckEditManager : MonoBehaviour
             if (!(sortManager.nameText.text == "" || card.name.Contains(sortManager.nameText.text))) continue;
             if (!(sortManager.tagText.text == "" || card.tags.Contains(sortManager.tagText.text))) continue;
 
-            if (!sortManager.parameter[0] && card.parameter.armor > 0) continue;
-            if (!sortManager.parameter[1] && card.parameter.lifeSteal) continue;
-            if (!sortManager.parameter[2] && card.parameter.deathtouch) continue;
-            if (!sortManager.parameter[3] && card.parameter.trample) continue;
-            if (!sortManager.parameter[4] && card.parameter.haste) continue;
-            if (!sortManager.parameter[5] && card.parameter.guardian) continue;
-            if (!sortManager.parameter[6] && card.parameter.hexproof) continue;
-            if (!sortManager.parameter[7] && card.parameter.bind) continue;
+            if (!sortManager.parameter[0].isOn && card.parameter.armor > 0) continue;
+            if (!sortManager.parameter[1].isOn && card.parameter.lifeSteal) continue;
+            if (!sortManager.parameter[2].isOn && card.parameter.deathtouch) continue;
+            if (!sortManager.parameter[3].isOn && card.parameter.trample) continue;
+            if (!sortManager.parameter[4].isOn && card.parameter.haste) continue;
+            if (!sortManager.parameter[5].isOn && card.parameter.guardian) continue;
+            if (!sortManager.parameter[6].isOn && card.parameter.hexproof) continue;
+            if (!sortManager.parameter[7].isOn && card.parameter.bind) continue;
             matchCards.Add(card_1p.Key);
         }
         UpdatePage();

@@ -11,7 +11,7 @@ static class Game
     public static void Start(bool keepSave = false)
     {
         Engine.Reset();
-        if (!keepSave) File.Delete(SaveManager.GetFilepath());
+        if (!keepSave && File.Exists(SaveManager.GetFilepath())) File.Delete(SaveManager.GetFilepath());
         SceneManager.LoadScene("TitleScene");
         Frames(2);
     }

@@ -76,11 +76,11 @@ public class AIManager : MonoBehaviour
                 bool isUse = true;
                 if (!card.useAbility.isCanUse)
                     isUse = false;
-                if (card.useAbility.cost > battleManager.playerData_1P.cost)
+                if (card.useAbility.cost > battleManager.playerData_2P.cost)
                     isUse = false;
                 if (card.useAbility.act > card.act)
                     isUse = false;
-                if (SacrificeManager.instance.ChackCanSacrifice(card.sacrifice, card, CardPlayer._2P))
+                if (!SacrificeManager.instance.ChackCanSacrifice(card.useAbility.sacrifice, card, CardPlayer._2P))
                     isUse = false;
 
                 if (isUse)

@@ -62,7 +62,7 @@ public class GameManager : MonoBehaviour
     public bool isUseAI {get;set;}
 
     // 出撃キャンペーン番号
-    public int entryCampaignNum {get;set;}
+    public int entryCampaignNum {get;set;} = -1;
 
     // デバッグ機能使用
     public bool isDebug {get;set;}

@@ -29,6 +29,13 @@ static class Game
         for (int i = 0; i < count; i++) Engine.Step(1f / 60);
     }
 
+    /// <summary>Runs frames until the condition holds (at most 10 s), and asserts it.</summary>
+    public static void Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 600 && !condition(); i++) Frames(1);
+        Assert.True(condition());
+    }
+
     public static void Seconds(float seconds) => Frames((int)(seconds * 60));
 
     public static GameObject Find(string path) => Engine.FindPath(path) ?? throw new ArgumentException("no object " + path);

@@ -159,7 +159,7 @@ public class NetworkManager : MonoBehaviour
             var temp = str.Split(":");
             ReceiveBuffer receive = new ReceiveBuffer();
             receive.label = temp[0];
-            receive.value = temp[1].Split(",");
+            receive.value = temp.Length > 1 ? temp[1].Split(",") : new string[0];
 
             receiveBuffer.Add(receive);
         }

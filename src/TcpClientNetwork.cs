@@ -35,12 +35,12 @@ public class TcpClientNetwork
             {
                 //TcpClientオブジェクトを生成し、コンストラクタにサーバーのIPアドレスとポート番号を渡して、接続を開始
                 client = new TcpClient(ipAddress, port);
-                NetworkManager.instance.ConnectionComplete();
                 
                 //サーバーにデータを送信する為のストリームを取得
                 stream = client.GetStream();
 
                 NetworkManager.instance.isConnecting = true;
+                NetworkManager.instance.ConnectionComplete();
 
                 //バイト型配列を用意
                 byte[] bytes = new byte[1024];
@@ -59,7 +59,7 @@ public class TcpClientNetwork
                     string message = Encoding.UTF8.GetString(bytes,0,length);
 
                     // The message is passed on before the check, so NetworkManager also receives
-                    // "Disconnect" itself.
+                    // "Disconnect" itself, as a label with no values.
                     NetworkManager.instance.Receive(message);
 
                     if(message == "Disconnect"){

@@ -43,12 +43,12 @@ public class TcpServerNetwork
                     //（TCPクライアントからの接続要求があるまで処理をブロックしているので注意！）
                     //クライアントからの接続通知を受けたらクライアント処理用のTcpClientを生成してクライアントへの接続を完了させる
                 client = await listener.AcceptTcpClientAsync();
-                    NetworkManager.instance.ConnectionComplete();
 
                     //クライアントにデータを送信する為のストリーム取得
                     stream = client.GetStream();
 
                     NetworkManager.instance.isConnecting = true;
+                    NetworkManager.instance.ConnectionComplete();
 
                     // Reads are at most 1024 bytes, and each read is decoded and handled as a
                     // single message.
@@ -67,8 +67,8 @@ public class TcpServerNetwork
 
                         //接続解除リクエストを検知したら
                         string message = Encoding.UTF8.GetString(bytes,0,length);
-                        // Every message, including "Disconnect", is passed to NetworkManager
-                        // before the loop checks for it.
+                        // Every message, including "Disconnect" (a label with no values), is passed
+                        // to NetworkManager before the loop checks for it.
                         NetworkManager.instance.Receive(message);
 
                         if(message == "Disconnect"){

@@ -29,10 +29,15 @@ static class Game
         for (int i = 0; i < count; i++) Engine.Step(1f / 60);
     }
 
-    /// <summary>Runs frames until the condition holds (at most 10 s), and asserts it.</summary>
+    /// <summary>Runs frames until the condition holds (at most 10 s of game time and of real time, for the network), and asserts it.</summary>
     public static void Until(Func<bool> condition)
     {
-        for (int i = 0; i < 600 && !condition(); i++) Frames(1);
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (int i = 0; (i < 600 || clock.ElapsedMilliseconds < 10000) && !condition(); i++)
+        {
+            Frames(1);
+            if (i >= 600) System.Threading.Thread.Sleep(2);
+        }
         Assert.True(condition());
     }
 

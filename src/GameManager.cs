@@ -1,7 +1,8 @@
 /*
  * Holds the player's state across scenes: deck presets, card and pack counts, money, campaign
  * progress and flags for AI and debug use. Start builds zeroed counts for every catalogue card and
- * pack, one empty deck and an empty friend list, and AddCard and AddPack increase them later. Update handles global keys, and the scene and
+ * pack, one empty deck and an empty friend list, and AddCard and AddPack increase them later.
+ * Update handles global keys, and the scene and
  * cheat keys work only when isDebug is set. The class also opens and closes a single card-detail
  * panel, saves on quit outside the title scene, and sorts a transform's children by name.
  */

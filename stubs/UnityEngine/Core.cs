@@ -64,10 +64,7 @@ namespace UnityEngine
         }
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Layout.NewSerialized(typeof(T));
-    }
+    public class ScriptableObject : Object { }
 
     public sealed class GameObject : Object
     {
@@ -76,7 +73,6 @@ namespace UnityEngine
         internal bool keepOnLoad;
         Transform ownTransform;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { Engine.AddRoot(this); }
         internal GameObject(string name, bool rect)
         {
@@ -159,7 +155,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
     }
 
     public class Behaviour : Component
@@ -270,11 +265,6 @@ namespace UnityEngine
             Engine.coroutines.Add(coroutine);
             Engine.Resume(coroutine);
             return coroutine;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.coroutines.Where(c => c.owner == (object)this)) c.done = true;
         }
     }
 

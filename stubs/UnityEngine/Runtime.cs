@@ -214,14 +214,11 @@ namespace UnityEngine
     {
         public float volume = 1;
         public AudioClip clip;
-        public bool isPlaying { get; private set; }
-
         public void Play()
         {
-            isPlaying = clip != null;
             if (clip != null) Engine.SoundsPlayed.Add($"BGM {clip.name} (volume {volume:0.##})");
         }
-        public void Stop() => isPlaying = false;
+        public void Stop() { }
         public void PlayOneShot(AudioClip clip) => Engine.SoundsPlayed.Add($"SE {clip.name} (volume {volume:0.##})");
     }
 

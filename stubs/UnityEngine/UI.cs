@@ -17,14 +17,11 @@ namespace UnityEngine
     {
         public float alpha = 1;
         public bool blocksRaycasts = true;
-        public bool interactable = true;
     }
 }
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
     [Serializable]
     public class PersistentCall
     {
@@ -36,10 +33,6 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         public List<PersistentCall> calls = new List<PersistentCall>();
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke()
         {
@@ -50,7 +43,6 @@ namespace UnityEngine.Events
                 try { method.Invoke(call.target, null); }
                 catch (TargetInvocationException e) { Engine.Report(e.InnerException); }
             }
-            foreach (UnityAction listener in listeners.ToList()) listener();
         }
     }
 }
@@ -169,7 +161,6 @@ namespace UnityEngine.UI
     {
         public Sprite sprite;
         public float fillAmount = 1;
-        public Color color = Color.white;
         public void SetNativeSize() { }
     }
 
@@ -211,7 +202,6 @@ namespace UnityEngine.UI
 
     public class Slider : Behaviour
     {
-        public float minValue = 0, maxValue = 1;
         public float value;
     }
 
@@ -233,6 +223,5 @@ namespace TMPro
     public class TMP_Dropdown : Behaviour
     {
         public int value;
-        public List<string> options = new List<string>();
     }
 }

@@ -71,7 +71,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool active = true;
         internal bool keepOnLoad;
-        Transform ownTransform;
+        readonly Transform ownTransform;
 
         public GameObject(string name) : this(name, false) { Engine.AddRoot(this); }
         internal GameObject(string name, bool rect)
@@ -87,25 +87,12 @@ namespace UnityEngine
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-        internal void UseRectTransform()
-        {
-            if (ownTransform is RectTransform) return;
-            var rect = new RectTransform { gameObject = this };
-            rect.CopyFrom(ownTransform);
-            components[0] = rect;
-            ownTransform = rect;
-            foreach (Transform child in rect.children) child.parentTransform = rect;
-            if (rect.parentTransform != null) rect.parentTransform.children[rect.parentTransform.children.IndexOf(rect.previous)] = rect;
-            rect.previous = null;
-        }
-
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
-            if (type == typeof(RectTransform)) { UseRectTransform(); return transform; }
             var component = (Component)Layout.NewSerialized(type);
             component.gameObject = this;
             components.Add(component);
@@ -157,29 +144,15 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled = true;
-    }
+    public class Behaviour : Component { }
 
     public class Transform : Component, IEnumerable
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
-        internal Transform previous;
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
         public Vector3 eulerAngles;
-
-        internal virtual void CopyFrom(Transform other)
-        {
-            previous = other;
-            parentTransform = other.parentTransform;
-            children.AddRange(other.children);
-            localPosition = other.localPosition;
-            localScale = other.localScale;
-            eulerAngles = other.eulerAngles;
-        }
 
         public Vector3 position
         {
@@ -417,7 +390,6 @@ namespace UnityEngine
             frame++;
             Time.deltaTime = deltaTime;
             time += deltaTime;
-            Time.time = time;
             foreach (MonoBehaviour b in Behaviours().ToList())
             {
                 if (b.destroyed || !b.gameObject.activeInHierarchy) continue;

@@ -128,18 +128,21 @@ namespace UnityEngine
             return (T)o;
         }
 
+        /// <summary>The component or asset type of that name, from every assembly beside the program (indexed once).</summary>
         static Type TypeNamed(string name)
         {
-            if (types.TryGetValue(name, out Type type)) return type;
-            foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            if (types.Count == 0)
             {
-                try { Assembly.LoadFrom(dll); } catch (BadImageFormatException) { }
+                foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                {
+                    try { Assembly.LoadFrom(dll); } catch (BadImageFormatException) { }
+                }
+                foreach (Type t in AppDomain.CurrentDomain.GetAssemblies()
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                    .Where(t => typeof(Object).IsAssignableFrom(t)))
+                    types.TryAdd(t.Name, t);
             }
-            type = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-                .FirstOrDefault(t => t.Name == name && (typeof(Object).IsAssignableFrom(t)))
-                ?? throw new InvalidOperationException("no type " + name);
-            return types[name] = type;
+            return types.TryGetValue(name, out Type type) ? type : throw new InvalidOperationException("no type " + name);
         }
 
         // ---------- building layouts ----------

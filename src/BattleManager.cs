@@ -326,7 +326,7 @@ public class BattleManager : MonoBehaviour
             }
 
             if(IsGameEnd()){break;}
-            yield return End_2P();
+            if(!gameManager.isUseAI){yield return End_2P();}
             if(IsGameEnd()){break;}
             while(isStackCard || isAttackCard){
                 yield return null;

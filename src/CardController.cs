@@ -171,8 +171,9 @@ public class CardController : MonoBehaviour
         {
             BattleManager.instance.DamageShowText(transform, myDamage);
         }
-        // The 0.6 s pause lets a dying target's damage be seen before the rest resolves.
-        if (target.model.health<=0)
+        // The 0.6 s pause lets a dying target's damage be seen before the rest resolves; a card
+        // already destroyed (deathtouch) skips it, since its fade would end this coroutine first.
+        if (target.model.health<=0 && !isDestroyed)
         {
             yield return new WaitForSeconds(0.6f);
         }
@@ -321,6 +322,7 @@ public class CardController : MonoBehaviour
         if (model.parameter.lifeSteal)
         {
             model.health += model.attack;
+            view.Show(model);
         }
 
         if (cardPlayer == CardPlayer._1P)

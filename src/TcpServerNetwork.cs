@@ -1,8 +1,8 @@
 /*
  * Hosts a match by listening on the given address and port for one TCP peer. It then runs the same
- * receive loop as the client side, on a thread-pool task. StartServer returns once the task is
- * queued. The static listener, client and stream are replaced on every start and shared with
- * WriteAsync.
+ * receive loop as the client side, on a thread-pool task. StartServer returns once it listens and
+ * the task is queued. The static listener, client and stream are replaced on every start and shared
+ * with WriteAsync.
  */
 using System;
 using System.Text;
@@ -31,15 +31,15 @@ public class TcpServerNetwork
 
         try
         {
-            System.Threading.Tasks.Task.Run(async() =>
-            {
-
                     //IPアドレスとポート番号を指定して、TcpListenerオブジェクトを生成
                     listener = new TcpListener(ipAddress, port);
                     
                     //先ほど生成したTcpListenerオブジェクトにてサーバーTCPの接続要求の待受を開始する
                     listener.Start();
                 
+            System.Threading.Tasks.Task.Run(async() =>
+            {
+
                     //（TCPクライアントからの接続要求があるまで処理をブロックしているので注意！）
                     //クライアントからの接続通知を受けたらクライアント処理用のTcpClientを生成してクライアントへの接続を完了させる
                 client = await listener.AcceptTcpClientAsync();

@@ -118,6 +118,8 @@ public class BattleRuleTests
         Attack(rex, enemyFrog);
         Assert.True(Gone(rex));
         Assert.True(Gone(enemyFrog));
+        Assert.False(B.isAttackCard);
+        Assert.True(Game.Find("Canvas/TurnEndButton").activeSelf);
     }
 
     [Fact]
@@ -135,6 +137,9 @@ public class BattleRuleTests
         CardController ape = OnField("懇篤な類人猿");
         Attack(ape, OnField("ミツビー", CardPlayer._2P));
         Assert.Equal(5 - 1 + 2, ape.model.health);
+        ape.model.act = 1;
+        Attack(ape, null);
+        Assert.Equal("8", ape.transform.Find("Front/Health").GetComponent<UnityEngine.UI.Text>().text);
     }
 
     [Fact]

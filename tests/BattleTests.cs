@@ -14,6 +14,7 @@ public class BattleTests
         Assert.Equal(4, B.transform_2P_Hand.childCount);
         CardController resting = OnField("ゴースト", act: 0);
         for (int i = 0; i < 3; i++) InHand("ゴースト");
+        for (int i = 0; i < 3; i++) B.CreateCard(B.transform_2P_Hand, "騎士団長", CardPlayer._2P);
 
         Game.Click("Canvas/TurnEndButton");
         Game.Frames(2);
@@ -29,7 +30,7 @@ public class BattleTests
 
         UntilMain();
         Assert.Equal(1, B.playerData_2P.maxCost);
-        Assert.Equal(5, B.transform_2P_Hand.childCount);
+        Assert.Equal(6, B.transform_2P_Hand.childCount);
         Assert.Equal(10, B.playerData_1P.maxCost);
         Assert.Equal(1, resting.model.act);
         Assert.Equal(7, B.transform_1P_Hand.childCount);
@@ -75,8 +76,10 @@ public class BattleTests
         Assert.True(Gone(ghost));
         Assert.Equal(20 - 1, B.playerData_2P.health);
         Game.Seconds(1);
-        Attack(OnField("ミニレックス"), null);
+        rex.model.act = 1;
+        Attack(rex, null);
         Assert.Equal(20 - 1 - 3, B.playerData_2P.health);
+        Assert.Equal(0, rex.transform.GetSiblingIndex());
     }
 
     [Fact]
@@ -108,12 +111,15 @@ public class BattleTests
         Game.Seconds(2);
         Assert.Equal(12, B.playerData_1P.health);
 
+        OnField("弔いの鐘");
         CardController rabbit = OnField("気まぐれウサギ");
+        OnField("弔いの鐘");
         int hand = B.transform_1P_Hand.childCount;
         rabbit.Destroy();
         Settle();
-        Game.Seconds(1);
-        Assert.Equal(hand + 1, B.transform_1P_Hand.childCount);
+        Game.Seconds(3);
+        Assert.Equal(hand + 3, B.transform_1P_Hand.childCount);
+        Assert.Empty(Engine.Errors);
     }
 
     [Fact]

@@ -166,6 +166,7 @@ namespace UnityEngine
 
         internal void SetParentInternal(Transform parent, bool worldPositionStays)
         {
+            if (parent != null && ReferenceEquals(parent, parentTransform)) return;
             Vector3 world = position;
             bool wasRoot = parentTransform == null;
             if (parentTransform != null) parentTransform.children.Remove(this);
@@ -199,7 +200,10 @@ namespace UnityEngine
             return at;
         }
 
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+        public IEnumerator GetEnumerator()
+        {
+            for (int i = 0; i < childCount; i++) yield return children[i];
+        }
     }
 
     public class RectTransform : Transform

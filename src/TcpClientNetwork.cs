@@ -2,7 +2,8 @@
  * Connects to a peer as the TCP client and runs the receive loop on a thread-pool task.
  * StartClient returns as soon as the task is queued. The task connects, tells NetworkManager, and
  * passes each received chunk on as UTF-8 text. WriteAsync uses the same static stream, which the
- * task stores only after connecting.
+ * task stores only after connecting, and sends nothing until then: StartClient forgets the earlier
+ * connection's stream before the task starts.
  */
 using System;
 using System.Text;
@@ -27,6 +28,7 @@ public class TcpClientNetwork
             return;
         }
 
+        stream = null;
         try
         {
             // The TcpClient constructor connects synchronously, so it runs inside the task and
@@ -88,9 +90,9 @@ public class TcpClientNetwork
     // WriteAsync メソッド
     public static async void WriteAsync(string message)
     {
-        // Sends nothing while isConnecting is false. Messages are sent with no length prefix or
-        // separator.
-        if(!NetworkManager.instance.isConnecting)return;
+        // Sends nothing while isConnecting is false or before this connection's stream is stored.
+        // Messages are sent with no length prefix or separator.
+        if(!NetworkManager.instance.isConnecting || stream == null)return;
         
         //文字列メッセージをバイト情報に変換してサーバーに送る
         byte[] bytes = Encoding.UTF8.GetBytes(message);

@@ -138,6 +138,7 @@ public class AIManager : MonoBehaviour
                         //相手がガードを持っているなら攻撃しない
                         if (!isGuardianAlive)
                         {
+                            bool isAttack = false;
                             foreach (Transform e_field_card in battleManager.transform_1P_Field)
                             {
                                 if (e_field_card.GetComponent<CardController>().model.health > 0)
@@ -146,9 +147,13 @@ public class AIManager : MonoBehaviour
                                     yield return new WaitForSeconds(1.1f);
                                     if (battleManager.IsGameEnd())
                                         yield break;
+                                    isAttack = true;
                                     break;
                                 }
                             }
+                            //攻撃できる相手がいなければ次のカードへ
+                            if (!isAttack)
+                                continue;
                         }
                     }
                     i--;

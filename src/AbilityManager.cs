@@ -547,9 +547,10 @@ public class AbilityManager : MonoBehaviour
     }
     public IEnumerator SearchCard_1P(Ability.SearchCard searchCard)
     {
-        // デッキ0枚サーチ不可
-        if (battleManager.playerData_1P.deck.Count <= 0)
+        // デッキ0枚ならデッキからのサーチ不可（相手には空のサーチを送る）
+        if (searchCard.sourceLocation == Ability.SearchCard.SearchLocation.Deck && battleManager.playerData_1P.deck.Count <= 0)
         {
+            networkManager.Send("SearchCard:");
             yield break;
         }
 
@@ -772,7 +773,7 @@ public class AbilityManager : MonoBehaviour
                 ChainAbility chainAbility = cardController.model.chainAbilities[i];
                 if (chainAbility.chainTiming.chainTimingType == targetChainTiming)
                 {
-                    if (cardController.model.tags.Contains(chainAbility.chainTiming.chainTargetTags) || chainAbility.chainTiming.chainTargetTags == "")
+                    if (chainAbility.chainTiming.chainTargetTags == "" || chainModel.tags.Contains(chainAbility.chainTiming.chainTargetTags))
                     {
                         if (chainAbility.chainTiming.chainTargetType == ChainAbility.ChainTiming.ChainTargetType.ALL)
                         {

@@ -258,8 +258,8 @@ public class BattleManager : MonoBehaviour
     private void DeckShuffle(List<string> deck)
     {
         int halfNumber = deck.Count/2 + deck.Count % 2;
-        List<string> front = deck.GetRange(0, halfNumber-1);
-        List<string> back = deck.GetRange(halfNumber-1, halfNumber-1);
+        List<string> front = deck.GetRange(0, halfNumber);
+        List<string> back = deck.GetRange(halfNumber, deck.Count - halfNumber);
 
         int frontNumber = 0;
         int backNumber = 0;
@@ -400,12 +400,13 @@ public class BattleManager : MonoBehaviour
         var cardNameList = new List<string>(networkManager.receiveBuffer[0].value);
         foreach (var cardName in cardNameList){
             foreach (Transform child in transform_2P_Hand){
-                if(cardName == child.GetComponent<CardController>().model.name){
+                if(cardName == child.GetComponent<CardController>().model.name && !child.GetComponent<CardController>().isSelected){
                     child.GetComponent<CardController>().isSelected = true;
                     break;
                 }
             }
         }
+        networkManager.receiveBuffer.RemoveAt(0);
         yield return Trash();
     }
     
@@ -549,6 +550,8 @@ public class BattleManager : MonoBehaviour
                     attacker.Attack(target);
                     yield return new WaitForSeconds(1.1f);
                 }
+            }else if(label == "Surrender"){
+                playerData_2P.health = 0;
             }else if(label == "AvatarAttack"){
                 CardController attacker = GetFieldCard(transform_2P_Field, value, 0);
                 if(attacker != null){
@@ -729,6 +732,9 @@ public class BattleManager : MonoBehaviour
     public void Surrender()
     {
         settingsPanel.SetActive(false);
+        //進行中のゲームを止め、相手に投了を伝える
+        StopAllCoroutines();
+        networkManager.Send("Surrender:");
         StartCoroutine(Loser());
     }
 }

@@ -181,21 +181,21 @@ public class CardController : MonoBehaviour
         view.Show(model);
 
         // Lifesteal heals by the card's full attack, not by the damage dealt, and only for a side
-        // still above 0 health: a survivor at 2 health with attack 3 ends at 5.
-        if (target.model.health > 0 && target.model.parameter.lifeSteal)
+        // still above 0 health and not destroyed: a survivor at 2 health with attack 3 ends at 5.
+        if (target.model.health > 0 && !target.isDestroyed && target.model.parameter.lifeSteal)
         {
             target.model.health += target.model.attack;
             target.view.Show(target.model);
         }
-        if (model.health > 0 && model.parameter.lifeSteal)
+        if (model.health > 0 && !isDestroyed && model.parameter.lifeSteal)
         {
             model.health += model.attack;
             view.Show(model);
         }
 
-        // Attack-timing abilities fire only if this card survived; the field check gets a model
-        // copy that holds the attacker's values at this moment.
-        if(model.health > 0)
+        // Attack-timing abilities fire only if this card survived (not destroyed by deathtouch); the
+        // field check gets a model copy that holds the attacker's values at this moment.
+        if(model.health > 0 && !isDestroyed)
         {
             //攻撃時発動能力
             AbilityManager.instance.CheckThisChainAbility(this, ChainAbility.ChainTiming.ChainTimingType.Attack);

@@ -280,6 +280,7 @@ public class SacrificeManager : MonoBehaviour
 
                 battleManager.transform_2P_Field.GetChild(fieldIndex).GetComponent<CardController>().isSelected = true;
             }
+            networkManager.receiveBuffer.RemoveAt(0);
         }
 
         //Hand
@@ -295,13 +296,14 @@ public class SacrificeManager : MonoBehaviour
             {
                 foreach (Transform handChild in battleManager.transform_2P_Hand)
                 {
-                    if (child == handChild.GetComponent<CardController>().model.name)
+                    if (child == handChild.GetComponent<CardController>().model.name && !handChild.GetComponent<CardController>().isSelected)
                     {
                         handChild.GetComponent<CardController>().isSelected = true;
                         break;
                     }
                 }
             }
+            networkManager.receiveBuffer.RemoveAt(0);
         }
 
         yield return Sacrifice();

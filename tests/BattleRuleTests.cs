@@ -48,6 +48,10 @@ public class BattleRuleTests
         Assert.False(B.searchPanel.activeSelf);
         Assert.Equal(hand + 1, B.transform_1P_Hand.childCount);
         Assert.Equal(deck - 1, B.playerData_1P.deck.Count);
+
+        B.playerData_1P.deck.Clear();
+        Play(InHand("墓守の梟"));
+        Assert.True(B.searchPanel.activeSelf);
     }
 
     [Fact]
@@ -120,6 +124,11 @@ public class BattleRuleTests
         Assert.True(Gone(enemyFrog));
         Assert.False(B.isAttackCard);
         Assert.True(Game.Find("Canvas/TurnEndButton").activeSelf);
+
+        CardController thief = OnField("懇篤な類人猿");
+        Attack(thief, OnField("雷光蛙", CardPlayer._2P));
+        Assert.True(Gone(thief));
+        Assert.Equal(5 - 2, thief.model.health);
     }
 
     [Fact]

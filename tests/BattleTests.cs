@@ -119,6 +119,14 @@ public class BattleTests
         Settle();
         Game.Seconds(3);
         Assert.Equal(hand + 3, B.transform_1P_Hand.childCount);
+
+        OnField("軍旗");
+        Attack(OnField("ゴースト"), null);
+        Game.Seconds(2);
+        Assert.Equal(20 - 1, B.playerData_2P.health);
+        Attack(OnField("見習い騎士"), null);
+        Game.Seconds(2);
+        Assert.Equal(20 - 1 - 1 - 1, B.playerData_2P.health);
         Assert.Empty(Engine.Errors);
     }
 
@@ -190,6 +198,12 @@ public class BattleTests
         Game.WaitFor("MenuScene");
         Assert.Equal(0, GameManager.instance.money);
         Assert.Equal(5, GameManager.instance.packNumber["騎士団"]);
+
+        GameManager.instance.deck_1P.Clear();
+        Game.Click("Canvas/AIButton");
+        Game.WaitFor("BattleScene");
+        Game.Until(() => Game.Find("Canvas/LoserPanel").GetComponent<CanvasGroup>().alpha == 1f);
+        Assert.Empty(Engine.Errors);
     }
 
     [Fact]
@@ -211,5 +225,11 @@ public class BattleTests
         Assert.True(Gone(cat));
         Assert.True(Gone(rider));
         Assert.False(Gone(ghost));
+
+        ghost.model.health = 0;
+        Game.Frames(1);
+        Game.Click("Canvas/TurnEndButton");
+        var turn = System.Threading.Tasks.Task.Run(UntilMain);
+        Assert.True(turn.Wait(20000));
     }
 }

@@ -102,14 +102,18 @@ public class NetworkTests
         Game.Until(() => Names(B.transform_2P_Field).SequenceEqual(new[] { "ミツビー" }) && B.playerData_2P.health == 21);
         peer.Send("Attack:0,0/");
         Game.Until(() => B.transform_1P_Field.childCount == 0);
+        for (int i = 0; i < 4; i++) B.CreateCard(B.transform_2P_Hand, "ミツビー", CardPlayer._2P);
         peer.Send("TurnEnd:/");
+        peer.Send("Trash:ミツビー,ミツビー/");
         UntilMain();
+        Assert.Equal(6, B.transform_2P_Hand.childCount);
 
+        Game.Click("Canvas/SettingsButton");
+        Game.Click("Canvas/SettingsPanel/SurrenderButton");
+        Game.Until(() => peer.Received().Contains("Surrender:/"));
         peer.Send("Disconnect");
         Game.Until(() => !NetworkManager.instance.isConnecting);
         peer.Dispose();
-        Game.Click("Canvas/SettingsButton");
-        Game.Click("Canvas/SettingsPanel/SurrenderButton");
         Game.Seconds(2);
         Input.PressButton(0);
         Game.WaitFor("LobbyScene");

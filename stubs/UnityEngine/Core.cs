@@ -243,6 +243,11 @@ namespace UnityEngine
             Engine.Resume(coroutine);
             return coroutine;
         }
+
+        public void StopAllCoroutines()
+        {
+            foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true;
+        }
     }
 
     public class WaitForSeconds

@@ -16,9 +16,9 @@ public class BattleEffect : MonoBehaviour
         if (effect != null && endTime > 0)
         {
             // With 4 sprites over 1 s each frame lasts 0.25 s, so 0.6 s shows frame 2; the object
-            // is destroyed once the index passes Length.
+            // is destroyed once the index reaches Length.
             int num = (int)(nowTime / oneTime);
-            if (num > effect.Length)
+            if (num >= effect.Length)
             {
                 Destroy(gameObject);
             }

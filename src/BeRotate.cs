@@ -16,12 +16,12 @@ public class BeRotate : MonoBehaviour
 
     void Update()
     {
-        // t runs from 0 to 2π per cycle, and the z angle is set to t × 360.
+        // t runs from 0 to 2π per cycle, and the z angle is t in degrees.
         t += Time.deltaTime * Mathf.PI * 2 / cycle;
         t %= Mathf.PI * 2;
 
         Vector3 rotateVec = transform.eulerAngles;
-        rotateVec.z = t * 360;
+        rotateVec.z = t * 180 / Mathf.PI;
         transform.eulerAngles = rotateVec;
     }
 }

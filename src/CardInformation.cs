@@ -56,6 +56,8 @@ public class CardInformation : MonoBehaviour
 
     private void ShowParameter(Parameter p)
     {
+        //破棄したパネルはフレームの終わりまで子に残る
+        int destroyCount = paraView.childCount;
         foreach (Transform n in paraView)
         {
             Destroy(n.gameObject);
@@ -93,7 +95,7 @@ public class CardInformation : MonoBehaviour
             ParameterPanel pp = Instantiate(paraPanel, paraView, false);
             pp.Init(icons[7], "拘束", "攻撃できない");
         }
-        if(paraView.childCount > 0){
+        if(paraView.childCount > destroyCount){
             rectTransform.sizeDelta = new Vector2(500,350);
         }else{
             rectTransform.sizeDelta = new Vector2(250,350);

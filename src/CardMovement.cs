@@ -347,6 +347,7 @@ public class CardMovement : MonoBehaviour, IDragHandler, IBeginDragHandler, IEnd
     }
     public void OnPointerExit(PointerEventData eventData){
         onCursor = false;
+        onCursorTime = 0;
         if(isShowedInformation){
             GameManager.instance.CardInformationClose();
             isShowedInformation = false;

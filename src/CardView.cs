@@ -90,9 +90,9 @@ public class CardView : MonoBehaviour
             if (transform.parent == GameObject.Find("1P_Field").transform || transform.parent == GameObject.Find("2P_Field").transform)
             {
                 //パラメータ表示
-                if (cardModel.parameter.guardian) guardianImage.SetActive(true);
-                if (cardModel.parameter.hexproof) hexproofImage.SetActive(true);
-                if (cardModel.parameter.bind) BindImage.SetActive(true);
+                guardianImage.SetActive(cardModel.parameter.guardian);
+                hexproofImage.SetActive(cardModel.parameter.hexproof);
+                BindImage.SetActive(cardModel.parameter.bind);
             }
         }
     }

@@ -97,6 +97,7 @@ public class LobbyManager : MonoBehaviour
     public void ReadButton()
     {
         if (isReady_1P) return;
+        isReady_1P = true;
         GameManager.instance.DeckShuffle();
         StartCoroutine(SendDeck());
     }
@@ -124,7 +125,6 @@ public class LobbyManager : MonoBehaviour
         }
         networkManager.Send("DeckEnd:");
 
-        isReady_1P = true;
         networkManager.Send("Ready:");
         StartCoroutine(BattleReady());
     }
@@ -196,13 +196,13 @@ public class LobbyManager : MonoBehaviour
     public void ConnectServerButton()
     {
         if (isServerRunning || isClientRunning) return;
+        networkManager.port = int.Parse(connectPort.text);
 
         isServerRunning = true;
         loadingPanel.SetActive(true);
         loadingText.text = "ルームを作成中";
 
         networkManager.isServer = true;
-        networkManager.port = int.Parse(connectPort.text);
         networkManager.Connect();
     }
 
@@ -210,13 +210,13 @@ public class LobbyManager : MonoBehaviour
     public void ConnectClientButton()
     {
         if (isServerRunning || isClientRunning) return;
+        networkManager.port = int.Parse(connectPort.text);
 
         isClientRunning = true;
 
         loadingPanel.SetActive(true);
         loadingText.text = "ルームを検索中";
         networkManager.isServer = false;
-        networkManager.port = int.Parse(connectPort.text);
         networkManager.ipAddress = connectIPAddress.text;
         networkManager.Connect();
     }

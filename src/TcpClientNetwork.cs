@@ -1,7 +1,8 @@
 /*
  * Connects to a peer as the TCP client and runs the receive loop on a thread-pool task.
  * StartClient returns as soon as the task is queued. The task connects, tells NetworkManager, and
- * passes each received chunk on as UTF-8 text. WriteAsync uses the same static stream, which the
+ * passes on the received text (UTF-8) up to each "/"; a failed connect or read is logged and closes
+ * the client. WriteAsync uses the same static stream, which the
  * task stores only after connecting, and sends nothing until then: StartClient forgets the earlier
  * connection's stream before the task starts.
  */
@@ -29,6 +30,7 @@ public class TcpClientNetwork
         }
 
         stream = null;
+        NetworkManager.instance.isConnecting = false;
         try
         {
             // The TcpClient constructor connects synchronously, so it runs inside the task and
@@ -45,7 +47,11 @@ public class TcpClientNetwork
                 NetworkManager.instance.ConnectionComplete();
 
                 //バイト型配列を用意
+                // The text is decoded across reads, and only messages up to the last "/" are
+                // handled; the rest waits for the next read.
                 byte[] bytes = new byte[1024];
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                string received = "";
                 while(NetworkManager.instance.isConnecting){
 
                     //ストリームからデータを受信して、受信したbyte数を取得する
@@ -58,13 +64,21 @@ public class TcpClientNetwork
                     }
 
                     //接続解除リクエストを検知したら
-                    string message = Encoding.UTF8.GetString(bytes,0,length);
+                    char[] chars = new char[decoder.GetCharCount(bytes, 0, length)];
+                    decoder.GetChars(bytes, 0, length, chars, 0);
+                    received += new string(chars);
+                    string message = received.Substring(0, received.LastIndexOf('/') + 1);
+                    received = received.Substring(message.Length);
+                    // "Disconnect" comes with no "/" and is handled once it is whole.
+                    if(received == "Disconnect"){
+                        message += received;
+                    }
 
                     // The message is passed on before the check, so NetworkManager also receives
                     // "Disconnect" itself, as a label with no values.
-                    NetworkManager.instance.Receive(message);
+                    if(message != "") NetworkManager.instance.Receive(message);
 
-                    if(message == "Disconnect"){
+                    if(message.EndsWith("Disconnect")){
                         NetworkManager.instance.isConnecting = false;
                     }
                     
@@ -73,7 +87,14 @@ public class TcpClientNetwork
                 //ストリームを閉じ、サーバーとの接続を明示的に閉じる
                 client.Close();
 
-            });
+            }).ContinueWith(task =>
+            {
+                // A failed connect or read is reported here, and the client is closed.
+                Exception e = task.Exception.InnerException;
+                Debug.Log((e is SocketException ? "SocketException: " : "Exception: ") + e.Message);
+                NetworkManager.instance.isConnecting = false;
+                client?.Close();
+            }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
         catch (SocketException e)
         {
@@ -83,7 +104,6 @@ public class TcpClientNetwork
         {
             Debug.Log("Exception: " + e.Message);
         }
-        NetworkManager.instance.isConnecting = false;
     }
 
 

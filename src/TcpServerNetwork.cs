@@ -29,6 +29,7 @@ public class TcpServerNetwork
             return;
         }
 
+        NetworkManager.instance.isConnecting = false;
         try
         {
                     //IPアドレスとポート番号を指定して、TcpListenerオブジェクトを生成
@@ -50,9 +51,11 @@ public class TcpServerNetwork
                     NetworkManager.instance.isConnecting = true;
                     NetworkManager.instance.ConnectionComplete();
 
-                    // Reads are at most 1024 bytes, and each read is decoded and handled as a
-                    // single message.
+                    // Reads are at most 1024 bytes. The text is decoded across reads, and only
+                    // messages up to the last "/" are handled; the rest waits for the next read.
                     byte[] bytes = new byte[1024];
+                    Decoder decoder = Encoding.UTF8.GetDecoder();
+                    string received = "";
                     while (NetworkManager.instance.isConnecting)
                     {
                         
@@ -66,12 +69,20 @@ public class TcpServerNetwork
                         }
 
                         //接続解除リクエストを検知したら
-                        string message = Encoding.UTF8.GetString(bytes,0,length);
+                        char[] chars = new char[decoder.GetCharCount(bytes, 0, length)];
+                        decoder.GetChars(bytes, 0, length, chars, 0);
+                        received += new string(chars);
+                        string message = received.Substring(0, received.LastIndexOf('/') + 1);
+                        received = received.Substring(message.Length);
+                        // "Disconnect" comes with no "/" and is handled once it is whole.
+                        if(received == "Disconnect"){
+                            message += received;
+                        }
                         // Every message, including "Disconnect" (a label with no values), is passed
                         // to NetworkManager before the loop checks for it.
-                        NetworkManager.instance.Receive(message);
+                        if(message != "") NetworkManager.instance.Receive(message);
 
-                        if(message == "Disconnect"){
+                        if(message.EndsWith("Disconnect")){
                             NetworkManager.instance.isConnecting = false;
                         }
                         
@@ -83,7 +94,15 @@ public class TcpServerNetwork
                     // the client is closed.
                     listener.Stop();
 
-            });
+            }).ContinueWith(task =>
+            {
+                // A failed accept or read is reported here, and the client and listener are closed.
+                Exception e = task.Exception.InnerException;
+                Debug.Log((e is SocketException ? "SocketException: " : "Exception: ") + e.Message);
+                NetworkManager.instance.isConnecting = false;
+                client?.Close();
+                listener.Stop();
+            }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
         catch (SocketException e)
         {
@@ -93,7 +112,6 @@ public class TcpServerNetwork
         {
             Debug.Log("Exception: " + e.Message);
         }
-        NetworkManager.instance.isConnecting = false;
     }
 
 

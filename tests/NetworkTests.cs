@@ -28,10 +28,17 @@ public class NetworkTests
             stream = client.GetStream();
         }
 
-        public void Send(string message)
+        /// <summary>Sends the message, in two writes when split (a byte count) is given.</summary>
+        public void Send(string message, int split = 0)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(message);
-            stream.Write(bytes, 0, bytes.Length);
+            if (split > 0)
+            {
+                stream.Write(bytes, 0, split);
+                Thread.Sleep(10);
+                Game.Frames(3);
+            }
+            stream.Write(bytes, split, bytes.Length - split);
             Thread.Sleep(10);
             Game.Frames(3);
         }
@@ -78,7 +85,7 @@ public class NetworkTests
         int port = FreePort();
         Peer peer = HostAndJoin(port);
 
-        peer.Send("Name:相手/");
+        peer.Send("Name:相手/", split: 7);
         Game.Until(() => Game.Find("Canvas/2P/Name").GetComponent<Text>().text == "相手");
         Assert.Equal("127.0.0.1", GameManager.instance.friendList["相手"]);
         Game.Until(() => peer.Received().Contains("Name:" + GameManager.instance.playerName + "/"));
@@ -88,9 +95,11 @@ public class NetworkTests
         peer.Send("Ready:/");
         Game.Until(() => GameManager.instance.deck_2P?.Count == 40 && Game.Find("Canvas/2P/Ready").activeSelf);
         Game.Click("Canvas/ReadyButton");
+        Game.Click("Canvas/ReadyButton");
         Game.WaitFor("BattleScene");
         Assert.Equal(40, GameManager.instance.deck_2P.Count(c => c == "ミツビー"));
         Game.Until(() => peer.Received().Split('/').Count(m => m == "DeckAdd:ゴースト") == 40);
+        Assert.Single(peer.Received().Split('/'), m => m == "DeckReset:");
 
         UntilMain();
         Play(B.transform_1P_Hand.GetChild(0).GetComponent<CardController>());
@@ -128,6 +137,14 @@ public class NetworkTests
         Game.NewGame();
         Game.Click("Canvas/LobbyButton");
         Game.WaitFor("LobbyScene");
+        string log = "";
+        Application.LogCallback logged = (text, stack, type) => log += text + "\n";
+        Application.logMessageReceived += logged;
+        Game.Find("Canvas/ConnectPanel/ConnectPort").GetComponent<InputField>().text = FreePort().ToString();
+        Game.Find("Canvas/ConnectPanel/ConnectIPAddress").GetComponent<InputField>().text = "127.0.0.1";
+        Game.Click("Canvas/ConnectPanel/JoinButton");
+        Game.Until(() => log.Contains("SocketException: "));
+        Application.logMessageReceived -= logged;
         NetworkManager.instance.port = FreePort();
 
         NetworkManager.instance.DebugConnect();

@@ -1,6 +1,6 @@
 /*
  * Shows the newest engine log messages in a window that can be toggled on and off. Awake
- * subscribes to Application.logMessageReceived, and LoggedCb keeps a list of the last 20 messages,
+ * subscribes the kept instance (not a destroyed duplicate) to Application.logMessageReceived, and LoggedCb keeps a list of the last 20 messages,
  * newest first. The window is created under the scene's Canvas only when it is opened, and it is
  * redrawn on each new log only while it exists.
  */
@@ -30,6 +30,7 @@ public class DebugManager : MonoBehaviour
         else
         {
             Destroy(this.gameObject);
+            return;
         }
 
         Application.logMessageReceived += LoggedCb;

@@ -118,7 +118,7 @@ public class DeckEditManager : MonoBehaviour
             {
                 GameManager.instance.cardNumber.Add(card_1p.Key, 0);
             }
-            else if (GameManager.instance.cardNumber[card_1p.Key] < 1)
+            if (GameManager.instance.cardNumber[card_1p.Key] < 1)
             {
                 continue;
             }
@@ -355,7 +355,7 @@ public class DeckEditManager : MonoBehaviour
                 artifactCount += un.Value;
             }
         }
-        int max = costCount.Max();
+        int max = Mathf.Max(1, costCount.Max());
         for (int n = 0; n < 11; n++)
         {
             deckCostMeter[n].fillAmount = (float)costCount[n] / (float)max;

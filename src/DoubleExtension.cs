@@ -1,6 +1,6 @@
 /*
- * Formats a double to a fixed number of decimals, then strips trailing zeros and a trailing point:
- * 2.0 with digit 3 gives "2.000", then "2".
+ * Formats a double to a fixed number of decimals, then strips trailing zeros after the point and a
+ * trailing point: 2.0 with digit 3 gives "2.000", then "2"; 100 with digit 0 stays "100".
  */
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -12,5 +12,5 @@ public static class DoubleExtension
     /// <param name="digit">保存したい小数点以下の桁数</param>
     /// <returns>任意の小数点位置までの文字列</returns>
     public static string ToStringWithDigit(this double value, int digit) =>
-      Regex.Replace(string.Format("{0:f" + digit.ToString() + "}", value), @"(\.?0+)$", "");
+      Regex.Replace(string.Format("{0:f" + digit.ToString() + "}", value), @"\.0+$|(\.\d*?[1-9])0+$", "$1");
 }

@@ -75,7 +75,7 @@ public class TitleManager : MonoBehaviour
             for (int i = 0; i < 4; i++)
             {
                 //Playerにスペースを空けずに追加する
-                random += Random.Range(0, 9);
+                random += Random.Range(0, 10);
             }
             GameManager.instance.playerName = random;
 

@@ -149,9 +149,9 @@ public class TransitionManager : MonoBehaviour
             yield return null;
         }
 
+        transitionPhase = "OPEN";
         CheckObject();
 
-        transitionPhase = "OPEN";
         waitFrame = 0.2f;
     }
 
@@ -168,11 +168,11 @@ public class TransitionManager : MonoBehaviour
             transition.transform.SetParent(parent.transform);
             transition.transform.localScale = new Vector3(1, 1, 1);
             transition.name = "transition";
-            canvasGroup = transition.GetComponent<CanvasGroup>();
         } else
         {
             transition = GameObject.Find("Canvas/transition").gameObject;
         }
+        canvasGroup = transition.GetComponent<CanvasGroup>();
 
         loadSlider = transition.transform.Find("LoadSlider").GetComponent<Slider>();
         loadSlider.value = 0;

@@ -15,6 +15,12 @@ public class CalculationTests
         Assert.Equal(expected, CalculationManager.Calculation(formula));
     }
 
+    [Fact]
+    public void WholeNumbersKeepTheirZerosWithNoDecimals()
+    {
+        Assert.Equal("100", 100d.ToStringWithDigit(0));
+    }
+
     [Theory]
     [InlineData("2+")]
     [InlineData("(1+2")]

@@ -2,9 +2,9 @@
  * Connects to a peer as the TCP client and runs the receive loop on a thread-pool task.
  * StartClient returns as soon as the task is queued. The task connects, tells NetworkManager, and
  * passes on the received text (UTF-8) up to each "/"; a failed connect or read is logged and closes
- * the client. WriteAsync uses the same static stream, which the
- * task stores only after connecting, and sends nothing until then: StartClient forgets the earlier
- * connection's stream before the task starts.
+ * the client. WriteAsync uses the same static stream, which the task stores only after connecting,
+ * and sends nothing until then: StartClient forgets the earlier connection's stream before the task
+ * starts.
  */
 using System;
 using System.Text;

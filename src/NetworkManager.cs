@@ -139,6 +139,25 @@ public class NetworkManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Joins one read's bytes to the text kept from earlier reads of the same connection (UTF-8,
+    /// decoded across reads) and returns the whole messages, up to the last "/"; "Disconnect",
+    /// sent with no "/", is returned once it is whole. The rest stays in received.
+    /// </summary>
+    public static string TakeMessages(System.Text.Decoder decoder, byte[] bytes, int length, ref string received)
+    {
+        char[] chars = new char[decoder.GetCharCount(bytes, 0, length)];
+        decoder.GetChars(bytes, 0, length, chars, 0);
+        received += new string(chars);
+        string message = received.Substring(0, received.LastIndexOf('/') + 1);
+        received = received.Substring(message.Length);
+        if (received == "Disconnect")
+        {
+            message += received;
+        }
+        return message;
+    }
+
     // 受信データ変換
     public void Receive(string message)
     {

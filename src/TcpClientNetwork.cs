@@ -64,15 +64,7 @@ public class TcpClientNetwork
                     }
 
                     //接続解除リクエストを検知したら
-                    char[] chars = new char[decoder.GetCharCount(bytes, 0, length)];
-                    decoder.GetChars(bytes, 0, length, chars, 0);
-                    received += new string(chars);
-                    string message = received.Substring(0, received.LastIndexOf('/') + 1);
-                    received = received.Substring(message.Length);
-                    // "Disconnect" comes with no "/" and is handled once it is whole.
-                    if(received == "Disconnect"){
-                        message += received;
-                    }
+                    string message = NetworkManager.TakeMessages(decoder, bytes, length, ref received);
 
                     // The message is passed on before the check, so NetworkManager also receives
                     // "Disconnect" itself, as a label with no values.

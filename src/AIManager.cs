@@ -46,7 +46,7 @@ public class AIManager : MonoBehaviour
                     //場に配置できるかチェック
                     if (battleManager.GetCanUseCard(cardController.model, CardPlayer._2P))
                     {
-                        cardController.stackExecutionType = StackExecutionType.Hand;
+                        cardController.stackExecutionType = StackExecutionType.UseHand;
                         cardController.move.GoToStack();
                         //配置に成功した場合
                         //演出を待ってから再度検索
@@ -106,7 +106,7 @@ public class AIManager : MonoBehaviour
 
             if (cardModel.act > 0 && !cardModel.parameter.bind)
             {
-                if (cardModel.cardType == CardType.Monster ||
+                if (cardModel.cardType == CardType.Summon ||
                    cardModel.cardType == CardType.Token)
                 {
                     //相手のフィールドにモンスターがいない場合

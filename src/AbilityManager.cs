@@ -158,7 +158,7 @@ public class AbilityManager : MonoBehaviour
         }
 
         bool isSelectFlag = false;
-        if (fieldSelect.isSamonType && card.model.cardType == CardType.Samon)
+        if (fieldSelect.isSamonType && card.model.cardType == CardType.Summon)
         {
             isSelectFlag = true;
         }
@@ -527,7 +527,7 @@ public class AbilityManager : MonoBehaviour
             return false;
         }
         bool isSelectFlag = false;
-        if (searchCard.isSamonType && card.cardType == CardType.Samon)
+        if (searchCard.isSamonType && card.cardType == CardType.Summon)
         {
             isSelectFlag = true;
         }

@@ -533,7 +533,7 @@ public class BattleManager : MonoBehaviour
                     CardController cardController = child.GetComponent<CardController>();
                     if(cardController.model.name == value[0])
                     {
-                        cardController.stackExecutionType = StackExecutionType.Hand;
+                        cardController.stackExecutionType = StackExecutionType.UseHand;
                         cardController.move.GoToStack();
                         break;
                     }

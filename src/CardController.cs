@@ -165,9 +165,9 @@ public class CardController : MonoBehaviour
 
         target.view.Show(target.model);
         BattleManager.instance.DamageShowText(target.transform, enemyDamage);
-        // Counter damage text shows only when the target is Common or Token, although myDamage was
+        // Counter damage text shows only when the target is Summon or Token, although myDamage was
         // applied whatever the target's type.
-        if (target.model.cardType == CardType.Common || target.model.cardType == CardType.Token)
+        if (target.model.cardType == CardType.Summon || target.model.cardType == CardType.Token)
         {
             BattleManager.instance.DamageShowText(transform, myDamage);
         }
@@ -259,9 +259,9 @@ public class CardController : MonoBehaviour
                 //破壊された時発動能力
                 AbilityManager.instance.CheckThisChainAbility(this, ChainAbility.ChainTiming.ChainTimingType.Destroy);
                 AbilityManager.instance.CheckFieldChainAbility(cardPlayer, model.Copy(), ChainAbility.ChainTiming.ChainTimingType.Destroy);
-                // Only Common and Artifact names go to the trash, so tokens and other types leave
+                // Only Summon and Artifact names go to the trash, so tokens and other types leave
                 // no record there.
-                if (model.cardType == CardType.Common || model.cardType == CardType.Artifact)
+                if (model.cardType == CardType.Summon || model.cardType == CardType.Artifact)
                 {
                     //カードが墓場に行くとき（その場にとどまった場合）
                     if (cardPlayer == CardPlayer._1P)
@@ -390,9 +390,9 @@ public class CardController : MonoBehaviour
     void Update()
     {
         canUse.SetActive(isCanUse);
-        // The act glow needs act above 0, no bind, and a Common or Token type; front and back are
+        // The act glow needs act above 0, no bind, and a Summon or Token type; front and back are
         // always shown opposite each other.
-        act.SetActive(model.act > 0 && !model.parameter.bind && (model.cardType == CardType.Common || model.cardType == CardType.Token));
+        act.SetActive(model.act > 0 && !model.parameter.bind && (model.cardType == CardType.Summon || model.cardType == CardType.Token));
         select.SetActive(isSelected);
         back.SetActive(isBack);
         front.SetActive(!isBack);

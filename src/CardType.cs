@@ -1,10 +1,7 @@
-//カードの種類 (召喚カードは Samon / Monster / Common とも呼ばれる)
+//カードの種類
 public enum CardType
 {
     Summon,
-    Samon = Summon,
-    Monster = Summon,
-    Common = Summon,
     Magic,
     Artifact,
     Token,

@@ -124,7 +124,7 @@ public class DeckEditManager : MonoBehaviour
             }
 
             var card = DatabaseManager.instance.GetCardDatabase()[card_1p.Key];
-            if (!sortManager.typeSamon.isOn && card.cardType == CardType.Samon) continue;
+            if (!sortManager.typeSamon.isOn && card.cardType == CardType.Summon) continue;
             if (!sortManager.typeMagic.isOn && card.cardType == CardType.Magic) continue;
             if (!sortManager.typeArtifact.isOn && card.cardType == CardType.Artifact) continue;
             if (!sortManager.cost[card.cost].isOn) continue;
@@ -270,7 +270,7 @@ public class DeckEditManager : MonoBehaviour
         if (card == null) return;
         nameText.text = card.name;
         string type = "";
-        if (card.cardType == CardType.Samon)
+        if (card.cardType == CardType.Summon)
         {
             type = "召喚";
             healthText.text = card.health.ToString();
@@ -342,7 +342,7 @@ public class DeckEditManager : MonoBehaviour
             var card = DatabaseManager.instance.GetCardDatabase()[un.Key];
             costCount[card.cost] += un.Value;
             deckCount += un.Value;
-            if (card.cardType == CardType.Samon)
+            if (card.cardType == CardType.Summon)
             {
                 samonCount += un.Value;
             }

@@ -214,7 +214,7 @@ public class SacrificeManager : MonoBehaviour
 
         //条件を満たしているかを、種族 => 情報の順で合わせる
         bool isMatch = false;
-        if (sacrifice.isSamonType && model.cardType == CardType.Samon)
+        if (sacrifice.isSamonType && model.cardType == CardType.Summon)
         {
             isMatch = true;
         }

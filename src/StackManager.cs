@@ -120,7 +120,7 @@ public class StackManager : MonoBehaviour
 
             //もし効果が召喚時効果なら生贄に捧げる
             CardController samonCard = null;
-            if (card.stackExecutionType == StackExecutionType.Samon)
+            if (card.stackExecutionType == StackExecutionType.UseHand)
             {
                 //参加者ナンバーを生贄に捧げるカードを取得する
                 if (card.cardPlayer == CardPlayer._1P) yield return sacrificeManager.Sacrifice_1P(card.model.sacrifice);
@@ -137,14 +137,14 @@ public class StackManager : MonoBehaviour
                 }
             }
 
-            if (card.stackExecutionType == StackExecutionType.Samon)
+            if (card.stackExecutionType == StackExecutionType.UseHand)
             {
                 //効果処理
                 Transform fieldTransform = null;
                 if(card.cardPlayer == CardPlayer._1P) fieldTransform = transform_1P_Field;
                 if (card.cardPlayer == CardPlayer._2P) fieldTransform = transform_2P_Field;
 
-                if (card.model.cardType == CardType.Samon || card.model.cardType == CardType.Artifact)
+                if (card.model.cardType == CardType.Summon || card.model.cardType == CardType.Artifact)
                 {
                     samonCard = battleManager.CreateCard(fieldTransform, card.model.name, card.cardPlayer);
                 }
@@ -238,9 +238,9 @@ public class StackManager : MonoBehaviour
 
             //==========チェインタイミングの効果発動処理==========
 
-            if (card.stackExecutionType == StackExecutionType.Samon)
+            if (card.stackExecutionType == StackExecutionType.UseHand)
             {
-                if (card.model.cardType == CardType.Samon)
+                if (card.model.cardType == CardType.Summon)
                 {
                     //召喚したカードが持つチェインタイミングの効果処理
                     //フィールドにあなたがコントロールしている（自身の効果）[Samon]の影響を受けるカードがあるか

@@ -80,7 +80,7 @@ public class AIManager : MonoBehaviour
                     isUse = false;
                 if (card.useAbility.act > card.act)
                     isUse = false;
-                if (!SacrificeManager.instance.ChackCanSacrifice(card.useAbility.sacrifice, card, CardPlayer._2P))
+                if (!SacrificeManager.instance.CheckCanSacrifice(card.useAbility.sacrifice, card, CardPlayer._2P))
                     isUse = false;
 
                 if (isUse)

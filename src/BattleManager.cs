@@ -192,7 +192,7 @@ public class BattleManager : MonoBehaviour
         else if(cardPlayer == CardPlayer._2P){myPlayerData = playerData_2P;}
 
         if(isStackCard || isAttackCard){return false;}
-        if(!sacrificeManager.ChackCanSacrifice(card.sacrifice, card, cardPlayer)){return false;}
+        if(!sacrificeManager.CheckCanSacrifice(card.sacrifice, card, cardPlayer)){return false;}
 
         return card.cost <= myPlayerData.cost;
     }
@@ -291,7 +291,7 @@ public class BattleManager : MonoBehaviour
                 yield return DrawCard_1P(1);
                 if(IsGameEnd()){break;}
                 gamePhase = GamePhase.Main_1P;
-                ChackCanUse();
+                CheckCanUse();
                 turnEndFlag = false;
                 while(!turnEndFlag){
                     if(IsGameEnd()){break;}
@@ -299,7 +299,7 @@ public class BattleManager : MonoBehaviour
                 }
                 if(IsGameEnd()){break;}
                 gamePhase = GamePhase.End_1P;
-                ChackCanUse();
+                CheckCanUse();
                 yield return End_1P();
                 if(IsGameEnd()){break;}
                 while(isStackCard || isAttackCard){
@@ -600,11 +600,11 @@ public class BattleManager : MonoBehaviour
         yield return null;
     }
 
-    public void ChackCanUse(){
-        ChackCanUseHand();
-        ChackCanUseField();
+    public void CheckCanUse(){
+        CheckCanUseHand();
+        CheckCanUseField();
     }
-    public void ChackCanUseHand(){
+    public void CheckCanUseHand(){
         foreach (Transform child in transform_1P_Hand)
         {
             CardController cardController = child.GetComponent<CardController>();
@@ -612,11 +612,11 @@ public class BattleManager : MonoBehaviour
             var canUse = true;
             if(model.cost > playerData_1P.cost){canUse = false;}
             if(gamePhase != GamePhase.Main_1P){canUse = false;}
-            if(!sacrificeManager.ChackCanSacrifice(model.sacrifice, model, CardPlayer._1P)){canUse = false;}
+            if(!sacrificeManager.CheckCanSacrifice(model.sacrifice, model, CardPlayer._1P)){canUse = false;}
             cardController.isCanUse = canUse;
         }
     }
-    public void ChackCanUseField(){
+    public void CheckCanUseField(){
         foreach (Transform child in transform_1P_Field)
         {
             CardController cardController = child.GetComponent<CardController>();
@@ -626,7 +626,7 @@ public class BattleManager : MonoBehaviour
             if(model.useAbility.cost > playerData_1P.cost){canUse = false;}
             if(model.useAbility.act > model.act){canUse = false;}
             if(gamePhase != GamePhase.Main_1P){canUse = false;}
-            if(!sacrificeManager.ChackCanSacrifice(model.useAbility.sacrifice, model, CardPlayer._1P)){canUse = false;}
+            if(!sacrificeManager.CheckCanSacrifice(model.useAbility.sacrifice, model, CardPlayer._1P)){canUse = false;}
 
             
             cardController.isCanUse = canUse;

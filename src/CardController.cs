@@ -206,8 +206,8 @@ public class CardController : MonoBehaviour
 
         // Hand and field usability are worked out again last, after health and abilities have
         // settled.
-        BattleManager.instance.ChackCanUseHand();
-        BattleManager.instance.ChackCanUseField();
+        BattleManager.instance.CheckCanUseHand();
+        BattleManager.instance.CheckCanUseField();
 
         // The flag is cleared only at the very end, so it stays true through every wait in the
         // coroutine.
@@ -367,7 +367,7 @@ public class CardController : MonoBehaviour
 
         player.cost -= model.useAbility.cost;
         model.act -= model.useAbility.act;
-        BattleManager.instance.ChackCanUse();
+        BattleManager.instance.CheckCanUse();
 
         // The spawned same-named card starts at this card's position, anchored top-left at 0.75
         // scale, and is marked as an Ability entry with thisFieldCard pointing back to the field

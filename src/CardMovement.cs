@@ -168,7 +168,7 @@ public class CardMovement : MonoBehaviour, IDragHandler, IBeginDragHandler, IEnd
             lineRenderer.SetPositions(posInfo);
         }
 
-        BattleManager.instance.ChackCanUse();
+        BattleManager.instance.CheckCanUse();
     }
 
     //ドロップされた時
@@ -212,7 +212,7 @@ public class CardMovement : MonoBehaviour, IDragHandler, IBeginDragHandler, IEnd
             }
         }
 
-        BattleManager.instance.ChackCanUse();
+        BattleManager.instance.CheckCanUse();
     }
     
 
@@ -320,7 +320,7 @@ public class CardMovement : MonoBehaviour, IDragHandler, IBeginDragHandler, IEnd
                 SacrificeManager.instance.SelectSacrifice(cardController);
                 if (BattleManager.instance.isStackCard || BattleManager.instance.isAttackCard) return;
 
-                if (transform.parent == GameObject.Find("1P_Field").transform && cardController.isCanUse && SacrificeManager.instance.ChackCanSacrifice(model.useAbility.sacrifice,model,CardPlayer._1P))
+                if (transform.parent == GameObject.Find("1P_Field").transform && cardController.isCanUse && SacrificeManager.instance.CheckCanSacrifice(model.useAbility.sacrifice,model,CardPlayer._1P))
                 {
                     NetworkManager.instance.Send("UseAbility:" + transform.GetSiblingIndex().ToString());
                     cardController.UseAbility();

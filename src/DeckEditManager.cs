@@ -103,7 +103,7 @@ public class DeckEditManager : MonoBehaviour
 
         ShowCardList();
         ShowUseCard();
-        DeckOvreview();
+        DeckOverview();
     }
 
     public void ShowCardList()
@@ -225,7 +225,7 @@ public class DeckEditManager : MonoBehaviour
 
         UpdateCardNumber(cardList);
         UpdateCardNumber(useCard);
-        DeckOvreview();
+        DeckOverview();
 
         GameManager.instance.SortGameObject(useCard);
     }
@@ -249,7 +249,7 @@ public class DeckEditManager : MonoBehaviour
 
         UpdateCardNumber(cardList);
         UpdateCardNumber(useCard);
-        DeckOvreview();
+        DeckOverview();
 
         GameManager.instance.SortGameObject(useCard);
     }
@@ -328,7 +328,7 @@ public class DeckEditManager : MonoBehaviour
     }
 
     //現在のデッキのステータスを表示する機能
-    public void DeckOvreview()
+    public void DeckOverview()
     {
         int[] costCount = new int[11];
         int deckCount = 0;

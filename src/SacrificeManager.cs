@@ -348,7 +348,7 @@ public class SacrificeManager : MonoBehaviour
     }
 
     //生贄を選択可能かを判定
-    public bool ChackCanSacrifice(Sacrifice sacrifice, CardModel thisModel, CardPlayer cardPlayer)
+    public bool CheckCanSacrifice(Sacrifice sacrifice, CardModel thisModel, CardPlayer cardPlayer)
     {
         //フィールド
         if (sacrifice.fieldNumber > 0) 

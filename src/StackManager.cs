@@ -266,7 +266,7 @@ public class StackManager : MonoBehaviour
                 yield return null;
             }
 
-            battleManager.ChackCanUse();
+            battleManager.CheckCanUse();
             if (cursor != null) Destroy(cursor);
             cursor = null;
             samonCard = null;

@@ -34,7 +34,7 @@ public class BattleRuleTests
     {
         Start();
         CardController book = OnField("魔術経典");
-        B.ChackCanUse();
+        B.CheckCanUse();
         int hand = B.transform_1P_Hand.childCount, deck = B.playerData_1P.deck.Count;
         Click(book);
         Game.Until(() => B.searchPanel.activeSelf);
@@ -70,7 +70,7 @@ public class BattleRuleTests
 
         CardController ape = OnField("懇篤な類人猿", CardPlayer._2P);
         CardController archer = OnField("見張りの弓兵");
-        B.ChackCanUse();
+        B.CheckCanUse();
         Click(archer);
         Game.Until(() => Game.Find("Canvas/FieldSelectButton").activeSelf);
         Click(ape);
@@ -86,7 +86,7 @@ public class BattleRuleTests
         Start();
         CardController fort = OnField("騎士団の砦");
         CardController rider = OnField("突撃騎兵");
-        B.ChackCanUse();
+        B.CheckCanUse();
         Click(fort);
         Game.Until(() => Game.Find("Canvas/SacrificeButton").activeSelf);
         Click(rider);

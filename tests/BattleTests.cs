@@ -87,7 +87,7 @@ public class BattleTests
     {
         Start();
         CardController dwarf = OnField("奇術使いのドワーフ");
-        B.ChackCanUse();
+        B.CheckCanUse();
         int hand = B.transform_1P_Hand.childCount;
 
         Click(dwarf);

@@ -708,9 +708,9 @@ public class BattleManager : MonoBehaviour
 
     //エフェクトを生成する関数（接触）
     public void DamageEffect(Transform my, Transform enemy){
-        DamageObj temdamageObj = Instantiate(damageObj, effectPanel);
-        temdamageObj.transform.position = my.position;
-        temdamageObj.Init(enemy);
+        DamageObj tempDamageObj = Instantiate(damageObj, effectPanel);
+        tempDamageObj.transform.position = my.position;
+        tempDamageObj.Init(enemy);
     }
     //エフェクトを生成する関数（ダメージ数）
     public void DamageShowText(Transform target, int damage){

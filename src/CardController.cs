@@ -74,16 +74,16 @@ public class CardController : MonoBehaviour
     /// Gets view, move and lineRenderer again so the card can be set up before Awake has run; the
     /// model is built fresh from the asset, so battle changes to its values stay off the asset.
     /// </summary>
-    public void Init(CardEntiy cardModel, CardPlayer cardPlayer)
+    public void Init(CardEntiy cardEntiy, CardPlayer cardPlayer)
     {
         //InitUse
-        gameObject.name = cardModel.name;
+        gameObject.name = cardEntiy.name;
         view = GetComponent<CardView>();
         move = GetComponent<CardMovement>();
         lineRenderer = transform.GetComponent<LineRenderer>();
         this.cardPlayer = cardPlayer;
 
-        model = new CardModel(cardModel);
+        model = new CardModel(cardEntiy);
         view.Show(model);
     }
 
@@ -283,14 +283,14 @@ public class CardController : MonoBehaviour
 
     public void AvatarAttack()
     {
-        StartCoroutine(AvatarAttackCollection());
+        StartCoroutine(AvatarAttackCoroutine());
     }
 
     /// <summary>
     /// Attacks the opposing avatar, found by name from the owner: the avatar takes the card's full
     /// attack with no armor step, and the attacker takes no damage back.
     /// </summary>
-    IEnumerator AvatarAttackCollection()
+    IEnumerator AvatarAttackCoroutine()
     {
         BattleManager.instance.isAttackCard = true;
         Transform target = null;
@@ -309,10 +309,10 @@ public class CardController : MonoBehaviour
         isBattleNow = true;
         yield return null;
 
-        Vector3 carst2D = target.transform.position;
-        carst2D.z = -9.5f;
+        Vector3 targetPosition = target.transform.position;
+        targetPosition.z = -9.5f;
 
-        Vector3[] vector3 = new Vector3[] { new Vector3(transform.position.x, transform.position.y, -9.5f), carst2D };
+        Vector3[] vector3 = new Vector3[] { new Vector3(transform.position.x, transform.position.y, -9.5f), targetPosition };
         lineRenderer.SetPositions(vector3);
 
         yield return new WaitForSeconds(0.3f);
@@ -375,9 +375,9 @@ public class CardController : MonoBehaviour
         CardController tempCard = BattleManager.instance.CreateCard(GameObject.Find("Canvas").transform, model.name, cardPlayer);
         Vector3 position = transform.position;
         tempCard.transform.position = new Vector3(position.x, position.y, position.z);
-        RectTransform truns = tempCard.GetComponent<RectTransform>();
-        truns.SetAnchorWithKeepingPosition(new Vector2(0,1), new Vector2(0, 1));
-        truns.localScale = new Vector2(0.75f,0.75f);
+        RectTransform rectTransform = tempCard.GetComponent<RectTransform>();
+        rectTransform.SetAnchorWithKeepingPosition(new Vector2(0,1), new Vector2(0, 1));
+        rectTransform.localScale = new Vector2(0.75f,0.75f);
         tempCard.stackExecutionType = StackExecutionType.Ability;
         tempCard.thisFieldCard = this;
 

@@ -348,7 +348,6 @@ public class AIManager : MonoBehaviour
         Transform my_hand = battleManager.transform_2P_Hand;
         foreach (Transform card in my_hand)
         {
-            CardModel cardModel = card.GetComponent<CardController>().model;
             card.GetComponent<CardController>().isSelected = true;
             checkCount++;
             //生贄にするカードが見つかった場合

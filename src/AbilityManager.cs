@@ -102,12 +102,10 @@ public class AbilityManager : MonoBehaviour
         if (cardPlayer == CardPlayer._1P)
         {
             my = battleManager.playerData_1P;
-            PlayerData enemy = battleManager.playerData_2P;
         }
         else if (cardPlayer == CardPlayer._2P)
         {
             my = battleManager.playerData_2P;
-            PlayerData enemy = battleManager.playerData_1P;
         }
         // 回復
         if (avatarBuff.healing != "")
@@ -807,8 +805,7 @@ public class AbilityManager : MonoBehaviour
     {
         // カードを生成してスタックの場に
         CardController copyCardController = battleManager.CreateCard(canvas, cardController.model.name, cardController.cardPlayer);
-        Vector3 right = cardController.transform.position;
-        copyCardController.transform.position = new Vector3(right.x, right.y, right.z);
+        copyCardController.transform.position = cardController.transform.position;
         RectTransform rectTransform = copyCardController.GetComponent<RectTransform>();
         rectTransform.SetAnchorWithKeepingPosition(new Vector2(0f, 1f), new Vector2(0f, 1f));
         rectTransform.localScale = new Vector2(0.75f, 0.75f);

@@ -373,8 +373,7 @@ public class CardController : MonoBehaviour
         // scale, and is marked as an Ability entry with thisFieldCard pointing back to the field
         // card that owns the ability.
         CardController tempCard = BattleManager.instance.CreateCard(GameObject.Find("Canvas").transform, model.name, cardPlayer);
-        Vector3 position = transform.position;
-        tempCard.transform.position = new Vector3(position.x, position.y, position.z);
+        tempCard.transform.position = transform.position;
         RectTransform rectTransform = tempCard.GetComponent<RectTransform>();
         rectTransform.SetAnchorWithKeepingPosition(new Vector2(0,1), new Vector2(0, 1));
         rectTransform.localScale = new Vector2(0.75f,0.75f);

@@ -47,7 +47,6 @@ public class CardModel
         this.chainAbilities = cardEntiy.chainAbilities;
 
         this.icon = cardEntiy.icon;
-        return;
     }
 
     /// <summary>

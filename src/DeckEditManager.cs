@@ -358,7 +358,7 @@ public class DeckEditManager : MonoBehaviour
         int max = Mathf.Max(1, costCount.Max());
         for (int n = 0; n < 11; n++)
         {
-            deckCostMeter[n].fillAmount = (float)costCount[n] / (float)max;
+            deckCostMeter[n].fillAmount = (float)costCount[n] / max;
         }
         deckTotalMeter.fillAmount = Mathf.Clamp(deckCount / 40.0f, 0, 1);
         deckOverMeter.fillAmount = Mathf.Clamp((deckCount - 60) / 40.0f, 0, 1);

@@ -139,7 +139,7 @@ public class TransitionManager : MonoBehaviour
         // ロードが完了するまで、進行バーを進める
         while (!async.isDone)
         {
-            loadSlider.value = (float)(async.progress * 10f / 9f);
+            loadSlider.value = async.progress * 10f / 9f;
         
             // 読み込みが完了したら、sceneをアクティブにする
             if (async.progress >= 0.9f)

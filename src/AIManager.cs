@@ -271,7 +271,7 @@ public class AIManager : MonoBehaviour
                 if (count >= abilityManager.Calculation(fieldSelect.number))
                     break;
                 CardController card = field.GetComponent<CardController>();
-                if (abilityManager.FieldSelectMatch(fieldSelect, card.GetComponent<CardController>(), CardPlayer._2P))
+                if (abilityManager.FieldSelectMatch(fieldSelect, card, CardPlayer._2P))
                 {
                     count++;
                     card.isSelected = !card.isSelected;
@@ -282,7 +282,7 @@ public class AIManager : MonoBehaviour
                 if (count >= abilityManager.Calculation(fieldSelect.number))
                     break;
                 CardController card = field.GetComponent<CardController>();
-                if (abilityManager.FieldSelectMatch(fieldSelect, card.GetComponent<CardController>(), CardPlayer._2P))
+                if (abilityManager.FieldSelectMatch(fieldSelect, card, CardPlayer._2P))
                 {
                     count++;
                     card.isSelected = !card.isSelected;

@@ -582,7 +582,7 @@ public class BattleManager : MonoBehaviour
         //爆発
         battleEffect.Init(attackEffect, 0.2f);
         yield return new WaitForSeconds(0.2f);
-        instance.DamageShowText(avatar, damage);
+        DamageShowText(avatar, damage);
         yield return null;
     }
 
@@ -596,7 +596,7 @@ public class BattleManager : MonoBehaviour
         //爆発
         battleEffect.Init(attackEffect, 0.2f);
         yield return new WaitForSeconds(0.2f);
-        instance.DamageShowText(avatar, damage);
+        DamageShowText(avatar, damage);
         yield return null;
     }
 

@@ -48,7 +48,7 @@ public class SaveManager
     /// <summary>
     /// 保存するファイルのパス
     /// </summary>
-    private static string filePath = SaveManager.directoryPath + "/userData.sav";
+    private static string filePath = directoryPath + "/userData.sav";
      
     /// <summary>
     /// 暗号化用のAes
@@ -74,7 +74,7 @@ public class SaveManager
     public static void Save(){
 
         //ディレクトリない->つくる
-        DirectoryInfo info = new DirectoryInfo(SaveManager.directoryPath);
+        DirectoryInfo info = new DirectoryInfo(directoryPath);
         // Create does nothing when the directory already exists.
         info.Create();
 
@@ -95,7 +95,7 @@ public class SaveManager
         //SaveDataをシリアル化
         string saveText = JsonConvert.SerializeObject(saveData);
         // Passing false for append makes every save overwrite the previous file.
-        StreamWriter writer = new StreamWriter(SaveManager.filePath,false);
+        StreamWriter writer = new StreamWriter(filePath,false);
 
         //暗号化して保存
         string result = Encrypt(saveText);
@@ -111,13 +111,13 @@ public class SaveManager
     //データを読み込むとき
     public static int Load(){
         //ファイルが存在しない->何もしない
-        if(!File.Exists(SaveManager.filePath)){
+        if(!File.Exists(filePath)){
             Debug.Log("終了コード:0\nセーブデータが見つかりませんでした");
             return 0;
         }
 
         //セーブデータの読み込み
-        StreamReader reader = new StreamReader(SaveManager.filePath);
+        StreamReader reader = new StreamReader(filePath);
 
         string saveData = reader.ReadToEnd();
 
@@ -219,13 +219,13 @@ public class SaveManager
     public static int Delete(){
 
         //ファイルが存在しない->何もしない
-        if(!File.Exists(SaveManager.filePath)){
+        if(!File.Exists(filePath)){
             Debug.Log("終了コード:0\nセーブデータが見つかりませんでした");
             return 0;
         }
 
         // Only the file is removed, and the save directory stays in place.
-        File.Delete(SaveManager.filePath);
+        File.Delete(filePath);
         Debug.Log("終了コード:1\n正常にセーブデータを削除しました");
         return 1;
     }
@@ -233,6 +233,6 @@ public class SaveManager
     //ファイルパス取得
     public static string GetFilepath()
     {
-        return SaveManager.filePath;
+        return filePath;
     }
 }

@@ -76,7 +76,6 @@ public class CardController : MonoBehaviour
     /// </summary>
     public void Init(CardEntiy cardEntiy, CardPlayer cardPlayer)
     {
-        //InitUse
         gameObject.name = cardEntiy.name;
         view = GetComponent<CardView>();
         move = GetComponent<CardMovement>();

@@ -12,7 +12,7 @@ public class CardMovement : MonoBehaviour, IDragHandler, IBeginDragHandler, IEnd
     CardController cardController;
     RectTransform rect;
     CardModel model;
-    public bool isActive;//Magicの時は使用、Summaryでは召喚する時
+    public bool isActive;//Magicの時は使用、Summonでは召喚する時
     bool isDestroy;//Stackで破壊される時
 
     public Vector3 movePosition;

@@ -257,7 +257,7 @@ public class StackManager : MonoBehaviour
                 }
             }
 
-            //スタックから削除されたのを、相手も分かるようにするには、1フレーム要する为 => StackExecutionWait を追加して、対応（設計的にも強引ではある。）
+            //スタックから削除されたのを、相手も分かるようにするには、1フレーム要する為 => StackExecutionWait を追加して、対応（設計的にも強引ではある。）
             yield return null;
 
             //以前の召喚時効果が終わるまで待機する
